@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 
 using SCleaner.Dialogs;
+using static SCleaner.SCleanerController;
 
 namespace SCleaner
 {
@@ -21,6 +22,7 @@ namespace SCleaner
 		private FolderBrowserDialog folderBrowserDialog;
 		private ImageList imageList;
 		private ToolStripStatusLabel toolStripStatusLabel;
+		private StatusStrip statusStrip;
 		private Button cmdKill;
 		private Button cmdClose;
 		private ListView listView;
@@ -226,7 +228,7 @@ namespace SCleaner
 			}
 			else
 			{
-				MessageBox.Show(txt.s(42), null, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+				MessageBox.Show(txt.s(43), null, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			statusDialog.Close();
 			ShowStatusStripInfo();
@@ -455,6 +457,7 @@ namespace SCleaner
 			descriptionLabel = new Label();
 			openFileDialog = new OpenFileDialog();
 			folderBrowserDialog = new FolderBrowserDialog();
+			statusStrip = new StatusStrip();
 			toolStripStatusLabel = new ToolStripStatusLabel();
 			cmdKill = new Button();
 			cmdClose = new Button();
@@ -469,6 +472,7 @@ namespace SCleaner
 			cmdAddDir = new Button();
 			cmdRemoveEntry = new Button();
 			tableLayoutPanel1 = new TableLayoutPanel();
+			statusStrip.SuspendLayout();
 			tableLayoutPanel1.SuspendLayout();
 			SuspendLayout();
 			// 
@@ -488,6 +492,12 @@ namespace SCleaner
 			// 
 			openFileDialog.DereferenceLinks = false;
 			openFileDialog.Multiselect = true;
+			// 
+			// statusStrip
+			// 
+			statusStrip.Items.AddRange(new ToolStripItem[] {
+				toolStripStatusLabel});
+			statusStrip.Name = "statusStrip";
 			// 
 			// toolStripStatusLabel
 			// 
@@ -563,6 +573,14 @@ namespace SCleaner
 			// tableLayoutPanel1
 			// 
 			resources.ApplyResources(tableLayoutPanel1, "tableLayoutPanel1");
+			tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 20F));
+			tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 20F));
+			tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 20F));
+			tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 20F));
+			tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 20F));
+			tableLayoutPanel1.RowStyles.Add(new RowStyle());
+			tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100F));
+			tableLayoutPanel1.RowStyles.Add(new RowStyle());
 			tableLayoutPanel1.Controls.Add(cmdRemoveEntry, 2, 2);
 			tableLayoutPanel1.Controls.Add(cmdAddDir, 1, 2);
 			tableLayoutPanel1.Controls.Add(listView, 0, 1);
@@ -579,9 +597,11 @@ namespace SCleaner
 			BackColor = SystemColors.Window;
 			CancelButton = cmdClose;
 			Controls.Add(tableLayoutPanel1);
+			Controls.Add(statusStrip);
 			DoubleBuffered = true;
 			Name = "Eraser";
 			Load += new EventHandler(Eraser_Load);
+			statusStrip.ResumeLayout(false);
 			tableLayoutPanel1.ResumeLayout(false);
 			ResumeLayout(false);
 		}
