@@ -39,9 +39,7 @@ namespace SCleaner.Cleaning
                     DeleteNetscapeOrMozillaCookies(cookieFile1);
 
                 String cookieFile2 = file.Replace("prefs.js", "cookperm.txt");
-                // This checks for "cookies.txt", which cookieFile2 does not contain after its
-                // replacement, so this branch does not run.
-                if(cookieFile2.Contains("cookies.txt"))
+                if(cookieFile2.Contains("cookperm.txt"))
                     DeleteNetscapeOrMozillaCookies(cookieFile2); 
 
                 String cookieFile3 = file.Replace("prefs.js", "cookies.sqlite");
@@ -64,7 +62,8 @@ namespace SCleaner.Cleaning
         }
 
         /// <summary>
-        /// Reads the file and writes the same lines back, so the cookie content stays unchanged.
+        /// Keeps only the file's comment lines (the Netscape cookie file's header) and drops the
+        /// cookie lines.
         /// </summary>
         private void DeleteNetscapeOrMozillaCookies(String cookieFile)
         {
@@ -76,7 +75,8 @@ namespace SCleaner.Cleaning
 
             foreach (String str in lines)
             {
-                currentLines.Add(str);
+                if (str.StartsWith("#"))
+                    currentLines.Add(str);
             }
 
             File.WriteAllLines(cookieFile, currentLines.ToArray());

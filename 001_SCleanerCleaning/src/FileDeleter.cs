@@ -34,8 +34,7 @@ namespace SCleaner.Cleaning
         {
             pattern = Regex.Escape(pattern);
             pattern = pattern.Replace(@"\*", ".*");
-            // A question mark becomes ".?", so it matches zero or one character, not exactly one.
-            pattern = pattern.Replace(@"\?", ".?");
+            pattern = pattern.Replace(@"\?", ".");
             // The \z anchor makes the whole path have to match, so a pattern must cover the full
             // path.
             pattern = "^" + pattern + @"\z";
@@ -66,11 +65,6 @@ namespace SCleaner.Cleaning
 
         public void DeleteFile(String filename)
         {
-            // Raised before the existence and exception checks, so it fires even for files that
-            // are then skipped.
-            if (FileDeleting != null)
-                FileDeleting(filename);
-
             try
             {
                 if (File.Exists(filename) == false)
@@ -78,6 +72,11 @@ namespace SCleaner.Cleaning
 
                 if (CheckForException(filename))
                     return;
+
+                // Raised once the checks have passed, so only files about to be deleted are
+                // announced.
+                if (FileDeleting != null)
+                    FileDeleting(filename);
 
                 // if index.dat, then just delete is cause ntuser.dat will remount it
                 if (Path.GetFileName(filename).ToLower() == "index.dat")
@@ -105,9 +104,10 @@ namespace SCleaner.Cleaning
             {
                 Gutmann wiper = new Gutmann();
                 // OpenOrCreate creates an empty file if it vanished since the check; the stream is
-                // not closed before the delete.
+                // closed after the wipe, before the delete.
                 FileStream fileStream = File.Open(filename, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
                 wiper.WipeFile(fileStream);
+                fileStream.Close();
                 File.Delete(filename);
             }
             catch
