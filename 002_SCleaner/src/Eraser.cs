@@ -602,8 +602,11 @@ namespace SCleaner
 			Name = "Eraser";
 			Load += new EventHandler(Eraser_Load);
 			statusStrip.ResumeLayout(false);
+			statusStrip.PerformLayout();
 			tableLayoutPanel1.ResumeLayout(false);
+			tableLayoutPanel1.PerformLayout();
 			ResumeLayout(false);
+			PerformLayout();
 		}
 	}
 }
