@@ -59,7 +59,7 @@ namespace SCleaner
 		/// The deleter that cookies and junk share, from the settings "Exceptions" (wildcards
 		/// separated by ';') and "WipeFiles" (1: overwrite each file before deleting it).
 		/// </summary>
-		public static FileDeleter CreateDeleter()
+		private static FileDeleter CreateDeleter()
 		{
 			string[] exceptions = AppSettingsManager.GetValueString("Exceptions", "")
 				.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
