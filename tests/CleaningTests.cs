@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using SCleaner.Cleaning;
 using Xunit;
@@ -203,6 +204,8 @@ namespace SCleaner.Tests
 
 			Assert.True(lines.Length >= 2);
 			Assert.All(lines, line => Assert.Matches(@"^total \d+ MB, free \d+ MB, optimized \d+ MB, cleaned \d+ MB", line));
+			// GetSystemInfo fills Windows' SYSTEM_INFO: three pointer-sized fields beside 24 bytes.
+			Assert.True(Marshal.SizeOf(typeof(CleanMemory.SYSTEM_INFO)) >= 24 + 3 * IntPtr.Size);
 		}
 	}
 }
