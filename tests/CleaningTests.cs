@@ -186,10 +186,13 @@ namespace SCleaner.Tests
 			Registry.LocalMachine.CreateSubKey(lsa).Close();
 			try
 			{
+				// Disabling also stops Windows keeping domain credentials; enabling lets it again.
+				SCleanerController.CreateTask("formsuggest-off", null).StartTask();
+				Assert.Equal("1", Registry.LocalMachine.OpenSubKey(lsa).GetValue("DisableDomainCreds"));
 				SCleanerController.CreateTask("formsuggest-on", null).StartTask();
 				Assert.Equal("yes", Registry.CurrentUser.OpenSubKey(main).GetValue("Use FormSuggest"));
 				Assert.Equal("1", Registry.CurrentUser.OpenSubKey(settings).GetValue("Use FormSuggest"));
-				Assert.Equal("1", Registry.LocalMachine.OpenSubKey(lsa).GetValue("DisableDomainCreds"));
+				Assert.Equal("0", Registry.LocalMachine.OpenSubKey(lsa).GetValue("DisableDomainCreds"));
 			}
 			finally
 			{

@@ -17,6 +17,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main", true);
                 regkey.SetValue("FormSuggest Passwords", "no");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -26,6 +27,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main", true);
                 regkey.SetValue("Use FormSuggest", "no");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -35,6 +37,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
                 regkey.SetValue("Use FormSuggest", "0");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -44,6 +47,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
                 regkey.SetValue("Use FormSuggest", "0");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -51,10 +55,11 @@ namespace SCleaner.Cleaning
             }
             try
             {
-                // Writes 0 under LocalMachine, which needs administrator rights like the other
-                // writes to that hive.
+                // Writes 1 under LocalMachine, so Windows keeps no domain credentials; this needs
+                // administrator rights like the other writes to that hive.
                 regkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Lsa", true);
-                regkey.SetValue("DisableDomainCreds", "0");
+                regkey.SetValue("DisableDomainCreds", "1");
+                regkey.Close();
             }
             catch (Exception e)
             {

@@ -16,6 +16,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main", true);
                 regkey.SetValue("FormSuggest Passwords", "yes");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -25,6 +26,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\Main", true);
                 regkey.SetValue("Use FormSuggest", "yes");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -34,6 +36,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
                 regkey.SetValue("Use FormSuggest", "1");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -44,6 +47,7 @@ namespace SCleaner.Cleaning
             {
                 regkey = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
                 regkey.SetValue("Use FormSuggest", "1");
+                regkey.Close();
             }
             catch (Exception e)
             {
@@ -53,7 +57,8 @@ namespace SCleaner.Cleaning
             {
                 // LocalMachine needs administrator rights; without them only this write fails.
                 regkey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Lsa", true);
-                regkey.SetValue("DisableDomainCreds", "1");
+                regkey.SetValue("DisableDomainCreds", "0");
+                regkey.Close();
             }
             catch (Exception e)
             {
