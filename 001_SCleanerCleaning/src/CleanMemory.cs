@@ -153,8 +153,6 @@ namespace SCleaner.Cleaning
                 String InitialBlockFill = null;
                 String InitialBlockFlush = null;
 
-                // BLOCK_SIZE characters take about twice that many bytes, since .NET strings hold
-                // two bytes per character, while the counters add only BLOCK_SIZE per block.
                 InitialBlockFill = new String('ÿ', BLOCK_SIZE);
                 InitialBlockFlush = new String('\0', BLOCK_SIZE);
                 _dblOptimzedMemory = 0.00;
@@ -170,7 +168,9 @@ namespace SCleaner.Cleaning
                     GetMemoryStatus();
                     try
                     {
-                        MemoryHolder.Add(new String('ÿ', BLOCK_SIZE));
+                        // .NET strings hold two bytes per character, so a block of BLOCK_SIZE
+                        // bytes, as the counters add, is half as many characters.
+                        MemoryHolder.Add(new String('ÿ', BLOCK_SIZE / sizeof(char)));
                         _dblOptimzedMemory = _dblOptimzedMemory + Convert.ToDouble(BLOCK_SIZE);
                         CounterInitial++;
 
