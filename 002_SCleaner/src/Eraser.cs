@@ -271,9 +271,9 @@ namespace SCleaner
 				FileInfo fileInfo = item.Tag as FileInfo;
 
 				toolTip.ToolTipTitle = item.Text;
-				toolTip.SetToolTip(listView, listView.Columns[0].Text + ": " + fileInfo.DirectoryName +
-					"\r\n" + listView.Columns[1].Text + ": " + FileHelper.GetFileSize((ulong)fileInfo.Length) +
-					"\r\n" + listView.Columns[2].Text + ": " + fileInfo.CreationTime.ToString() +
+				toolTip.SetToolTip(listView, listView.Columns[1].Text + ": " + fileInfo.DirectoryName +
+					"\r\n" + listView.Columns[2].Text + ": " + FileHelper.GetFileSize((ulong)fileInfo.Length) +
+					"\r\n" + listView.Columns[4].Text + ": " + fileInfo.CreationTime.ToString() +
 					"\r\n" + listView.Columns[3].Text + ": " + fileInfo.LastAccessTime.ToString());
 				lstItem = item;
 			}
