@@ -119,6 +119,7 @@ namespace SCleaner.Cleaning
                     pr.StartInfo.FileName = "rundll32.exe";
                     pr.StartInfo.Arguments = "advapi32.dll,ProcessIdleTasks";
                     pr.Start();
+                    pr.Dispose();
                 }
                 catch (Exception)
                 {
@@ -144,6 +145,7 @@ namespace SCleaner.Cleaning
                         catch
                         {
                         }
+                        p.Dispose();
                     }
                 }
                 int CounterInitial = 0;
@@ -231,6 +233,7 @@ namespace SCleaner.Cleaning
                 startInfo.StartInfo.Arguments = "/flushdns";
                 startInfo.StartInfo.CreateNoWindow = true;
                 startInfo.Start();
+                startInfo.Dispose();
 
                 GC.Collect();
             }
@@ -269,16 +272,18 @@ namespace SCleaner.Cleaning
         {
             try
             {
-                ManagementObjectSearcher ramSearcher = new ManagementObjectSearcher("SELECT totalphysicalmemory FROM Win32_ComputerSystem");
-                ManagementObjectCollection ramCollection = ramSearcher.Get();
-                long memSize = 0;
-
-                foreach (ManagementObject ramObject in ramCollection)
+                using (ManagementObjectSearcher ramSearcher = new ManagementObjectSearcher("SELECT totalphysicalmemory FROM Win32_ComputerSystem"))
+                using (ManagementObjectCollection ramCollection = ramSearcher.Get())
                 {
-                    // If more than one row comes back, the last one wins.
-                    memSize = long.Parse(ramObject["totalphysicalmemory"].ToString());
+                    long memSize = 0;
+
+                    foreach (ManagementObject ramObject in ramCollection)
+                    {
+                        // If more than one row comes back, the last one wins.
+                        memSize = long.Parse(ramObject["totalphysicalmemory"].ToString());
+                    }
+                    dbltotal = memSize;
                 }
-                dbltotal = memSize;
             }
             catch (Exception)
             {
@@ -290,11 +295,13 @@ namespace SCleaner.Cleaning
         {
             try
             {
-                System.Diagnostics.PerformanceCounter phpMem = new System.Diagnostics.PerformanceCounter("Memory", "Available Bytes");
-                // The first NextValue of this counter returns the value directly, because it is a
-                // raw counter with no rate.
-                Int64 mem = Convert.ToInt64(phpMem.NextValue());
-                dblAvail = mem;
+                using (System.Diagnostics.PerformanceCounter phpMem = new System.Diagnostics.PerformanceCounter("Memory", "Available Bytes"))
+                {
+                    // The first NextValue of this counter returns the value directly, because it
+                    // is a raw counter with no rate.
+                    Int64 mem = Convert.ToInt64(phpMem.NextValue());
+                    dblAvail = mem;
+                }
             }
             catch
             {

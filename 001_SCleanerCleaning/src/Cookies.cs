@@ -47,12 +47,14 @@ namespace SCleaner.Cleaning
                 {
                     // Deleting the rows keeps the cookie database file but empties the cookies
                     // table.
-                    SQLiteConnection connection = new SQLiteConnection("Data Source=" + cookieFile3);
-                    SQLiteCommand command = new SQLiteCommand(connection);
-                    connection.Open();
-                    command.CommandText = "DELETE FROM moz_cookies";
-                    command.ExecuteNonQuery();
-                    connection.Close();
+                    using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + cookieFile3))
+                    using (SQLiteCommand command = new SQLiteCommand(connection))
+                    {
+                        connection.Open();
+                        command.CommandText = "DELETE FROM moz_cookies";
+                        command.ExecuteNonQuery();
+                        connection.Close();
+                    }
                 }
             }
 

@@ -14,6 +14,7 @@ namespace SCleaner.Cleaning
             regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\ActiveX Compatibility\{D27CDB6E-AE6D-11cf-96B8-444553540000}", true);
             // The key is opened under LocalMachine, so this needs administrator rights.
             regkey.SetValue("Compatibility Flags", "1");
+            regkey.Close();
         }
     }
 }

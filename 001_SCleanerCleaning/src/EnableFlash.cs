@@ -12,6 +12,7 @@ namespace SCleaner.Cleaning
             RegistryKey regkey = null;
             regkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Internet Explorer\ActiveX Compatibility\{D27CDB6E-AE6D-11cf-96B8-444553540000}", true);
             regkey.SetValue("Compatibility Flags", "0");
+            regkey.Close();
         }
     }
 }

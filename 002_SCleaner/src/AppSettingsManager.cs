@@ -22,7 +22,8 @@ namespace SCleaner
 			try
 			{
 				// Write failures are swallowed; callers get no signal that nothing was stored.
-				AppSettingsManager.GetAppSettingsKey().SetValue(name, value, RegistryValueKind.String);
+				using (RegistryKey appSettingsKey = AppSettingsManager.GetAppSettingsKey())
+					appSettingsKey.SetValue(name, value, RegistryValueKind.String);
 			}
 			catch (Exception)
 			{
@@ -35,7 +36,8 @@ namespace SCleaner
 			try
 			{
 				// A non-string value makes the cast throw and is treated like a missing one.
-				text = (string)AppSettingsManager.GetAppSettingsKey().GetValue(name, null);
+				using (RegistryKey appSettingsKey = AppSettingsManager.GetAppSettingsKey())
+					text = (string)appSettingsKey.GetValue(name, null);
 			}
 			catch (Exception)
 			{
@@ -52,7 +54,8 @@ namespace SCleaner
 		{
 			try
 			{
-				AppSettingsManager.GetAppSettingsKey().SetValue(name, value, RegistryValueKind.DWord);
+				using (RegistryKey appSettingsKey = AppSettingsManager.GetAppSettingsKey())
+					appSettingsKey.SetValue(name, value, RegistryValueKind.DWord);
 			}
 			catch (Exception)
 			{
@@ -64,10 +67,10 @@ namespace SCleaner
 			int result = defaultV;
 			try
 			{
-				RegistryKey appSettingsKey = AppSettingsManager.GetAppSettingsKey();
 				// A stored value that is not a DWORD makes the cast throw, so result stays
 				// defaultV and the default is written back over it.
-				result = (int)appSettingsKey.GetValue(name, defaultV);
+				using (RegistryKey appSettingsKey = AppSettingsManager.GetAppSettingsKey())
+					result = (int)appSettingsKey.GetValue(name, defaultV);
 			}
 			catch (Exception)
 			{
