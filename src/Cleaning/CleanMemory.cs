@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Management;
-using System.Text;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using SCleaner.Helper;
@@ -19,24 +18,24 @@ namespace SCleaner.Cleaning
         /// Total and free are reported in megabytes, computed from byte counts; optimized and
         /// cleaned are the bytes allocated and released so far, also in megabytes.
         /// </summary>
-        public delegate void CleanMemoryEventHandler(int TotalMemoryMB, int FreeMemoryMB, int OptimzedMemoryMB, int CleanedMemoryMB);
+        public delegate void CleanMemoryEventHandler(int TotalMemoryMB, int FreeMemoryMB, int OptimizedMemoryMB, int CleanedMemoryMB);
         public event CleanMemoryEventHandler CleanMemoryEvent;
-        protected void CallCleanMemoryEvent(int TotalMemoryMB, int FreeMemoryMB, int OptimzedMemoryMB, int CleanedMemoryMB)
+        protected void CallCleanMemoryEvent(int TotalMemoryMB, int FreeMemoryMB, int OptimizedMemoryMB, int CleanedMemoryMB)
         {
             if (CleanMemoryEvent != null)
-                CleanMemoryEvent(TotalMemoryMB, FreeMemoryMB, OptimzedMemoryMB, CleanedMemoryMB);
+                CleanMemoryEvent(TotalMemoryMB, FreeMemoryMB, OptimizedMemoryMB, CleanedMemoryMB);
         }
 
         private double _dblTotalMemory;
         private double _dblCleanedMemory;
-        private double _dblOptimzedMemory;
+        private double _dblOptimizedMemory;
         /// <summary>
         /// Available physical bytes, read once before filling; it caps how much the fill loop
         /// allocates.
         /// </summary>
-        private double _dblAvailaibleBytes;
+        private double _dblAvailableBytes;
         private double _dbltotal = 0;
-        private double _dblAvailableKBytes;
+        private double _dblAvailableMemory;
         private bool _bBreak = false;
 
         /// <summary>
@@ -105,10 +104,10 @@ namespace SCleaner.Cleaning
             {
                 // Available bytes must be read before GetMemoryStatus, because that method derives
                 // the reported free megabytes from this value.
-                GetRAMInfo(ref _dblAvailaibleBytes);
+                GetRAMInfo(ref _dblAvailableBytes);
                 GetTotalRAM(ref _dbltotal);
                 GetMemoryStatus();
-                CallCleanMemoryEvent((int)_dblTotalMemory, (int)_dblAvailableKBytes, (int)(_dblOptimzedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
+                CallCleanMemoryEvent((int)_dblTotalMemory, (int)_dblAvailableMemory, (int)(_dblOptimizedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
                 // Pumps the message loop so the progress event can repaint the form while this
                 // runs on the UI thread.
                 Application.DoEvents();
@@ -127,7 +126,6 @@ namespace SCleaner.Cleaning
 
                 int i = 0;
                 List<string> MemoryHolder = new List<string>();
-                StringBuilder InitialMemorySize = new StringBuilder(BLOCK_SIZE);
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
 
@@ -157,7 +155,7 @@ namespace SCleaner.Cleaning
 
                 InitialBlockFill = new String('ÿ', BLOCK_SIZE);
                 InitialBlockFlush = new String('\0', BLOCK_SIZE);
-                _dblOptimzedMemory = 0.00;
+                _dblOptimizedMemory = 0.00;
 
                 while (LowOnMemory)
                 {
@@ -173,7 +171,7 @@ namespace SCleaner.Cleaning
                         // .NET strings hold two bytes per character, so a block of BLOCK_SIZE
                         // bytes, as the counters add, is half as many characters.
                         MemoryHolder.Add(new String('ÿ', BLOCK_SIZE / sizeof(char)));
-                        _dblOptimzedMemory = _dblOptimzedMemory + Convert.ToDouble(BLOCK_SIZE);
+                        _dblOptimizedMemory = _dblOptimizedMemory + BLOCK_SIZE;
                         CounterInitial++;
 
                     }
@@ -185,14 +183,14 @@ namespace SCleaner.Cleaning
                         break;
                     }
                     // Stops once the counted bytes reach the available bytes read at the start.
-                    if (_dblOptimzedMemory >= _dblAvailaibleBytes)
+                    if (_dblOptimizedMemory >= _dblAvailableBytes)
                     {
                         break;
                     }
                     // Reports only every 32nd block to keep the UI updates cheap.
                     if (CounterInitial % 32 == 0)
                     {
-                        CallCleanMemoryEvent((int)_dblTotalMemory, (int)_dblAvailableKBytes, (int)(_dblOptimzedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
+                        CallCleanMemoryEvent((int)_dblTotalMemory, (int)_dblAvailableMemory, (int)(_dblOptimizedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
                         Application.DoEvents();
                     }
                 }// while
@@ -209,10 +207,10 @@ namespace SCleaner.Cleaning
                         MemoryHolder[i] = InitialBlockFlush;
                         MemoryHolder[i] = InitialBlockFill;
                         MemoryHolder[i] = null;
-                        _dblCleanedMemory = _dblCleanedMemory + Convert.ToDouble(BLOCK_SIZE);
+                        _dblCleanedMemory = _dblCleanedMemory + BLOCK_SIZE;
                         if (i % 32 == 0)
                         {
-                            CallCleanMemoryEvent((int)_dblTotalMemory, ((int)_dblAvailableKBytes), (int)(_dblOptimzedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
+                            CallCleanMemoryEvent((int)_dblTotalMemory, ((int)_dblAvailableMemory), (int)(_dblOptimizedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
                             Application.DoEvents();
                         }
                     }
@@ -221,19 +219,19 @@ namespace SCleaner.Cleaning
                 MemoryHolder = null;
 
                 GetMemoryStatus();
-                CallCleanMemoryEvent((int)_dblTotalMemory, (int)_dblAvailableKBytes, (int)(_dblOptimzedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
+                CallCleanMemoryEvent((int)_dblTotalMemory, (int)_dblAvailableMemory, (int)(_dblOptimizedMemory / 1024 / 1024), (int)(_dblCleanedMemory / 1024 / 1024));
                 Application.DoEvents();
 
                 // The DNS cache is flushed after the memory pass; its output is redirected and
                 // never read.
-                Process startInfo = new Process();
-                startInfo.StartInfo.UseShellExecute = false;
-                startInfo.StartInfo.RedirectStandardOutput = true;
-                startInfo.StartInfo.FileName = "ipconfig";
-                startInfo.StartInfo.Arguments = "/flushdns";
-                startInfo.StartInfo.CreateNoWindow = true;
-                startInfo.Start();
-                startInfo.Dispose();
+                Process ipconfig = new Process();
+                ipconfig.StartInfo.UseShellExecute = false;
+                ipconfig.StartInfo.RedirectStandardOutput = true;
+                ipconfig.StartInfo.FileName = "ipconfig";
+                ipconfig.StartInfo.Arguments = "/flushdns";
+                ipconfig.StartInfo.CreateNoWindow = true;
+                ipconfig.Start();
+                ipconfig.Dispose();
 
                 GC.Collect();
             }
@@ -254,10 +252,10 @@ namespace SCleaner.Cleaning
                 double dblPercentRAMFreeActual = 0;
 
                 dblTotalPhysMemory = _dbltotal / 1024d / 1024d;
-                _dblAvailableKBytes = _dblAvailaibleBytes / 1024 / 1024;
+                _dblAvailableMemory = _dblAvailableBytes / 1024 / 1024;
                 // The percentage is computed but not used; a total of zero yields infinity, not an
                 // exception.
-                dblPercentRAMFreeActual = (int)Math.Floor(_dblAvailableKBytes / dblTotalPhysMemory * 100);
+                dblPercentRAMFreeActual = (int)Math.Floor(_dblAvailableMemory / dblTotalPhysMemory * 100);
                 _dblTotalMemory = dblTotalPhysMemory;
             }
             catch (Exception)
@@ -295,11 +293,11 @@ namespace SCleaner.Cleaning
         {
             try
             {
-                using (System.Diagnostics.PerformanceCounter phpMem = new System.Diagnostics.PerformanceCounter("Memory", "Available Bytes"))
+                using (System.Diagnostics.PerformanceCounter availableBytesCounter = new System.Diagnostics.PerformanceCounter("Memory", "Available Bytes"))
                 {
                     // The first NextValue of this counter returns the value directly, because it
                     // is a raw counter with no rate.
-                    Int64 mem = Convert.ToInt64(phpMem.NextValue());
+                    Int64 mem = Convert.ToInt64(availableBytesCounter.NextValue());
                     dblAvail = mem;
                 }
             }
