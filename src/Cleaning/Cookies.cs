@@ -24,10 +24,10 @@ namespace SCleaner.Cleaning
             // Get cookie from Opera
             CallCleanEvent(CleanTaskInfo.CookiesOpera);
             String operaDir = BrowserHelper.GetOperaDirectory();
-            String operaCoookieFile1 = Path.Combine(operaDir, "cookies4.dat");
-            String operaCoookieFile2 = Path.Combine(operaDir, "profile\\cookies4.dat");
-            FileDeleter.DeleteFile(operaCoookieFile1);
-            FileDeleter.DeleteFile(operaCoookieFile2);
+            String operaCookieFile1 = Path.Combine(operaDir, "cookies4.dat");
+            String operaCookieFile2 = Path.Combine(operaDir, "profile\\cookies4.dat");
+            FileDeleter.DeleteFile(operaCookieFile1);
+            FileDeleter.DeleteFile(operaCookieFile2);
 
             // Get cookies from Mozilla
             CallCleanEvent(CleanTaskInfo.CookiesMozilla);
@@ -84,9 +84,9 @@ namespace SCleaner.Cleaning
             File.WriteAllLines(cookieFile, currentLines.ToArray());
         }
 
-        private bool search_Files(FileInfo[] file)
+        private bool search_Files(FileInfo[] files)
         {
-            foreach (FileInfo fi in file)
+            foreach (FileInfo fi in files)
                 FileDeleter.DeleteFile(fi.FullName);
 
             // Keeps the UI responsive between search batches.

@@ -17,13 +17,13 @@ namespace SCleaner.Cleaning
             FileSearch.Find("C:\\");
         }
 
-        private bool search_Files(FileInfo[] file)
+        private bool search_Files(FileInfo[] files)
         {
             // Matches names ending in .old or .tmp, in any case, with at least one character
             // before the dot.
             String junkMask = @"^.+\.((old)|(tmp))$";
 
-            foreach (FileInfo fi in file)
+            foreach (FileInfo fi in files)
             {
                 if (Regex.IsMatch(fi.Name, junkMask, RegexOptions.IgnoreCase))
                 {
